@@ -21,36 +21,67 @@ static internal unsafe partial class Module1
     private const int LongValueOffset = 28;
     private const int SessionOffset = 32;
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void ThrowJavaException(JNIEnv_* env, sbyte* classPath, sbyte* msg);
+    // Slots of FindClass and ThrowNew in the JNI function table.
+    private const int FindClassIndex = 6;
+    private const int ThrowNewIndex = 14;
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int validaPBCallInfo(PBCallInfo* ci, int argCount);
+    internal static void ThrowJavaException(JNIEnv_* env, sbyte* classPath, sbyte* msg)
+    {
+        IntPtr cls = ((delegate* unmanaged<JNIEnv_*, sbyte*, IntPtr>)env->functions[FindClassIndex])(env, classPath);
+        if (cls != IntPtr.Zero)
+        {
+            ((delegate* unmanaged<JNIEnv_*, IntPtr, sbyte*, int>)env->functions[ThrowNewIndex])(env, cls, msg);
+        }
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int devolveInteiro(PBCallInfo* ci, int value);
+    /// <summary>
+    /// Returns nonzero when the call info or its arguments are missing, or when the caller did not
+    /// pass exactly argCount arguments.
+    /// </summary>
+    internal static int validaPBCallInfo(PBCallInfo* ci, int argCount)
+    {
+        if (ci == null || ci->pArgs == null || ci->pArgs->Count != argCount)
+        {
+            return -1;
+        }
+        return 0;
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int devolveLong(PBCallInfo* ci, int value);
+    internal static int devolveInteiro(PBCallInfo* ci, int value)
+    {
+        ci->returnValue->Value = value;
+        return 0;
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int devolveBoolean(PBCallInfo* ci, [MarshalAs(UnmanagedType.U1)] bool value);
+    internal static int devolveLong(PBCallInfo* ci, int value)
+    {
+        ci->returnValue->Value = value;
+        return 0;
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern short getBoolFromParam(IPB_Arguments* args, int index);
+    internal static int devolveBoolean(PBCallInfo* ci, bool value)
+    {
+        ci->returnValue->Value = value ? 1 : 0;
+        return 0;
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern int getLongFromParam(IPB_Arguments* args, int index);
+    // The index of an argument is 1-based, as PowerBuilder counts them.
+    internal static short getBoolFromParam(IPB_Arguments* args, int index)
+    {
+        return (short)(args->Values[index - 1].Value != 0 ? 1 : 0);
+    }
+
+    internal static int getLongFromParam(IPB_Arguments* args, int index)
+    {
+        return args->Values[index - 1].Value;
+    }
+
+    internal static string md(IPB_Session* session, IPB_Arguments* args, int index)
+    {
+        return session->GetString(args->Values[index - 1].String);
+    }
 
     [DllImport("msvcrt.dll", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void free(void* ptr);
 
@@ -184,7 +215,7 @@ static internal unsafe partial class Module1
         }
         catch (Exception ex)
         {
-            result = throwsException2PB(Session(self), ex);
+            result = GalriRix.DotNetFuncsGeral.throwsException2PB(Session(self), ex);
             devolveInteiro(ci, -1);
         }
         return result;

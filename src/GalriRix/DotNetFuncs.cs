@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.parser;
 using iTextSharp.text.pdf.security;
 using iTextSharpUtils;
 using iTextSharpUtils.LorririaCustom;
