@@ -1,3 +1,4 @@
+extern alias lgpl;
 using System;
 using System.IO;
 using System.Linq;
@@ -16,9 +17,28 @@ public unsafe class DotNetFuncsTests
         return DotNetFuncs.getSignFieldsNames(path, onlyBlank)?.Cast<string>().ToArray();
     }
 
+    static int Images(string path)
+    {
+        PdfReader reader = new PdfReader(path);
+        int images = 0;
+        for (int i = 1; i < reader.XrefSize; i++)
+            if (reader.GetPdfObject(i) is lgpl::iTextSharp.text.pdf.PdfStream stream && PdfName.Image.Equals(stream.Get(PdfName.Subtype)))
+                images++;
+        reader.Close();
+        return images;
+    }
+
+    // An output path that already holds a larger file.
+    static string Occupied()
+    {
+        string path = TestFiles.NewPath();
+        File.WriteAllBytes(path, new byte[1 << 20]);
+        return path;
+    }
+
     static string Signed()
     {
-        string output = TestFiles.NewPath();
+        string output = Occupied();
         Assert.Equal(1, DotNetFuncs.SignHashed(TestFiles.Pdf(), output, false, true, TestFiles.Cert, null, "Teste", "Brasil"));
         return output;
     }
@@ -60,6 +80,11 @@ public unsafe class DotNetFuncsTests
         string output = TestFiles.NewPath();
         DotNetFuncs.SignHashed(TestFiles.Pdf(), output, true, false, TestFiles.Cert, null, TestFiles.Bmp(), "Teste", "Brasil");
         Assert.True(DotNetFuncs.isSigned(output, null));
+        Assert.Equal(1, Images(output));
+
+        string withBackground = TestFiles.NewPath();
+        DotNetFuncs.SignHashed(TestFiles.Pdf(), withBackground, true, TestFiles.Cert, null, TestFiles.Bmp(), TestFiles.Bmp(), PdfSignatureAppearance.RenderingMode.GRAPHIC, "Teste", "Brasil");
+        Assert.Equal(2, Images(withBackground));
     }
 
     [Fact]
@@ -101,7 +126,7 @@ public unsafe class DotNetFuncsTests
     [Fact]
     public void InsertsFindsListsAndDeletesSignFields()
     {
-        string first = TestFiles.NewPath(), second = TestFiles.NewPath(), deleted = TestFiles.NewPath();
+        string first = Occupied(), second = TestFiles.NewPath(), deleted = Occupied();
         DotNetFuncs.insertSignField(TestFiles.Pdf(), first, null, null);
         DotNetFuncs.insertSignField(first, second, null, null);
         Assert.Equal(new[] { "Assinatura", "2ª Assinatura" }, Names(second, true).OrderBy(n => n.Length));
@@ -114,6 +139,8 @@ public unsafe class DotNetFuncsTests
         Assert.Equal(1, DotNetFuncs.deleteField(second, deleted, "Assinatura"));
         Assert.False(DotNetFuncs.hasField(deleted, "Assinatura"));
         Assert.True(DotNetFuncs.hasField(deleted, "2ª Assinatura"));
+        // Nothing of the larger file that stood at the output paths is left behind.
+        Assert.True(new FileInfo(first).Length < 1 << 20 && new FileInfo(deleted).Length < 1 << 20);
     }
 
     [Fact]
@@ -135,6 +162,11 @@ public unsafe class DotNetFuncsTests
         Assert.Equal(386f / 595f, pos[0], 3);
         Assert.Equal(1 - 10f / 842f, pos[1], 3);
         Assert.Equal(10f / 595f, DotNetFuncs.verificaPosicao(withField, 0, 0, false, 0, true, false, true)[0], 3);
+        // A requested free position stays; one over the field moves along its row.
+        Assert.Equal(new[] { 0.5f, 0.5f }, DotNetFuncs.verificaPosicao(withField, 0.5f, 0.5f, true, 0, true, false, false));
+        pos = DotNetFuncs.verificaPosicao(withField, 20f / 595f, 1 - 20f / 842f, true, 0, true, false, false);
+        Assert.Equal(396f / 595f, pos[0], 3);
+        Assert.Equal(1 - 20f / 842f, pos[1], 3);
     }
 
     [Fact]
@@ -151,6 +183,7 @@ public unsafe class DotNetFuncsTests
         PdfReader reader = new PdfReader(TestFiles.Pdf());
         PdfStamper stp = new PdfStamper(reader, new MemoryStream());
         Assert.Equal(new float[] { 2, 100, 20, 300, 70 }, DotNetFuncs.convertePosicao(stp, "page=last_left=300_bottom=20_right=100_top=70"));
+        Assert.Equal(new float[] { 1, 100, 20, 300, 70 }, DotNetFuncs.convertePosicao(stp, "left=100_bottom=20_right=300_top=70"));
         Assert.Equal(new float[] { 1, 59.5f, 84.2f, 297.5f, 168.4f }, DotNetFuncs.convertePosicao(stp, "page=first_left=10_bottom=10_right=50_top=20_maxhpos=100_maxvpos=100"));
         stp.Close();
     }

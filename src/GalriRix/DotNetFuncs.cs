@@ -182,7 +182,7 @@ namespace GalriRix
 	    static public float getValueFromStrPos(String strPos, String var) {
 		    float val;
 		    String strVal = getStrValueFromStrPos(strPos, var);
-		    if (var.ToLower().Equals("page=")) {
+		    if (var.ToLower().Equals("page=") && strVal != null) {
 			    if (strVal.ToLower().Equals("first")) {
 				    val = 0;
 			    } else if (strVal.ToLower().Equals("last")) {
@@ -252,8 +252,8 @@ namespace GalriRix
 		    Int32 pg = pg_Desloc;
 		    if(pg > 0 && pg <= stp.Reader.NumberOfPages)
 			    pgRect = stp.Reader.GetPageSizeWithRotation(pg);
-		    origemX = (ParaEsquerda < 0)? (Single)pgRect.Right - signWidth - 10: (Single)pgRect.Left + 10;
-		    origemY = (ParaBaixo < 0)? (Single)pgRect.Top - signHeight - 10: (Single)pgRect.Bottom + 10;
+		    if (origemX <= 0) origemX = (ParaEsquerda < 0)? (Single)pgRect.Right - signWidth - 10: (Single)pgRect.Left + 10;
+		    if (origemY <= 0) origemY = (ParaBaixo < 0)? (Single)pgRect.Top - signHeight - 10: (Single)pgRect.Bottom + 10;
 
 		    Rectangle signRect = new Rectangle(0,0);
 		    while(pg > 0 && pg <= stp.Reader.NumberOfPages){
@@ -372,7 +372,8 @@ namespace GalriRix
             }
             float X = signPosX;
             float Y = signPosY;
-            newPositions = DotNetFuncs.pesquisaPosicao(pdfStamper, posSign, (Single)signPosX, (Single)(1 - signPosY), 178, height, firstPage, ignoreFields);
+            Rectangle requestedPage = pdfStamper.Reader.GetPageSizeWithRotation(1);
+            newPositions = DotNetFuncs.pesquisaPosicao(pdfStamper, posSign, hasPosXY ? (Single)(signPosX * requestedPage.Right) : 0, hasPosXY ? (Single)((1 - signPosY) * requestedPage.Top) : 0, 178, height, firstPage, ignoreFields);
             if (newPositions != null)
             {
                 Rectangle pageSize = pdfStamper.Reader.GetPageSizeWithRotation(1);
@@ -457,7 +458,7 @@ namespace GalriRix
             try{
                 reader = new PdfReader(File.ReadAllBytes(fileNameIn));
 
-                fout = new FileStream(fileNameOut, FileMode.OpenOrCreate);
+                fout = new FileStream(fileNameOut, FileMode.Create);
 
                 stp = PdfStamper.CreateSignature(reader, fout, '\0', null, true);
 
@@ -615,7 +616,7 @@ namespace GalriRix
         }
         
 	    static public Int32 SignHashed(String fileNameIn, String fileNameOut, Boolean assVisivel, X509Certificate2 cardSig, ValueType dateSign, String pathImgAssin, String pathImgFundo, PdfSignatureAppearance.RenderingMode signRender, String motivo2Sign, String localizacaoOfSigner) {
-		    return SignHashed(fileNameIn, fileNameOut, assVisivel, cardSig, dateSign, false, null, 0, null, null, signRender, "_Last_Left_Bottom_PesqHori", null, motivo2Sign, localizacaoOfSigner);
+		    return SignHashed(fileNameIn, fileNameOut, assVisivel, cardSig, dateSign, false, null, 0, pathImgAssin, pathImgFundo, signRender, "_Last_Left_Bottom_PesqHori", null, motivo2Sign, localizacaoOfSigner);
 	    }
 
         static public Int32 SignHashed(String fileNameIn, String fileNameOut, Boolean assVisivel, Boolean descricao, X509Certificate2 cardSig, ValueType dateSign, String motivo2Sign, String localizacaoOfSigner) {
@@ -671,7 +672,7 @@ namespace GalriRix
 		    try {
 			    pdfReader = new PdfReader(File.ReadAllBytes(fileNameIn));
 
-			    FStmOut = new FileStream(directoryOut, FileMode.OpenOrCreate);
+			    FStmOut = new FileStream(directoryOut, FileMode.Create);
 
 			    pdfStamper = new PdfStamper(pdfReader, FStmOut);
 
@@ -804,7 +805,7 @@ namespace GalriRix
             try{
                 pdfReader = new PdfReader(File.ReadAllBytes(fileNameIn));
 
-                FStmOut = new FileStream(fileNameOut, FileMode.OpenOrCreate);
+                FStmOut = new FileStream(fileNameOut, FileMode.Create);
 
                 pdfStamper = new PdfStamper(pdfReader, FStmOut, '\0', true);
 
