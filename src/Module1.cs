@@ -76,7 +76,7 @@ static internal unsafe partial class Module1
         return args->Values[index - 1].Value;
     }
 
-    internal static string md(IPB_Session* session, IPB_Arguments* args, int index)
+    internal static string getStringFromParam(IPB_Session* session, IPB_Arguments* args, int index)
     {
         return session->GetString(args->Values[index - 1].String);
     }
@@ -109,8 +109,7 @@ static internal unsafe partial class Module1
     /// </summary>
     internal static System.Reflection.Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
     {
-        string extension = ".dll";
-        string fileName = string.Concat(new System.Reflection.AssemblyName(args.Name).Name, extension);
+        string fileName = string.Concat(new System.Reflection.AssemblyName(args.Name).Name, ".dll");
         // CodeBase is a URI, so its path is unescaped before use. Without that, a folder
         // containing spaces would arrive as %20 and the file would not be found.
         string directory = System.IO.Path.GetDirectoryName(Uri.UnescapeDataString(new UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).Path));
@@ -205,12 +204,12 @@ static internal unsafe partial class Module1
         }
         // Arguments are read before the try block, so a failure while reading them is not turned
         // into a reported error by the catch below.
-        string first = md(Session(self), Arguments(ci), 1);
-        string second = md(Session(self), Arguments(ci), 2);
-        string third = md(Session(self), Arguments(ci), 3);
+        string fileNameIn = getStringFromParam(Session(self), Arguments(ci), 1);
+        string fileNameOut = getStringFromParam(Session(self), Arguments(ci), 2);
+        string fieldName = getStringFromParam(Session(self), Arguments(ci), 3);
         try
         {
-            int ret = GalriRix.DotNetFuncs.deleteField(first, second, third);
+            int ret = GalriRix.DotNetFuncs.deleteField(fileNameIn, fileNameOut, fieldName);
             devolveInteiro(ci, ret);
         }
         catch (Exception ex)
