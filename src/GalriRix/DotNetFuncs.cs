@@ -72,18 +72,18 @@ namespace GalriRix
             float page = getValueFromStrPos(strPos, "page=");
             Rectangle pageSize;
             float left, right, bottom, top;
-            float has_x_pos, has_y_pos;
+            float max_x_pos, max_y_pos;
         
-            has_y_pos = getValueFromStrPos(strPos, "maxvpos=");
-            has_x_pos = getValueFromStrPos(strPos, "maxhpos=");
+            max_y_pos = getValueFromStrPos(strPos, "maxvpos=");
+            max_x_pos = getValueFromStrPos(strPos, "maxhpos=");
 
-            if (has_x_pos == 0)
+            if (max_x_pos == 0)
             {
-                if (has_y_pos != 0)
-                    has_x_pos = has_y_pos;
+                if (max_y_pos != 0)
+                    max_x_pos = max_y_pos;
             }
-            if (has_y_pos == 0)
-                has_y_pos = has_x_pos;
+            if (max_y_pos == 0)
+                max_y_pos = max_x_pos;
 
             left = getValueFromStrPos(strPos, "left=");
             bottom = getValueFromStrPos(strPos, "bottom=");
@@ -98,11 +98,11 @@ namespace GalriRix
 
             pageSize = stp.Reader.GetPageSizeWithRotation((Int32)page);
         
-            if (has_y_pos != 0) {
-                left = (Single)(pageSize.Right * ((Double)left / (Double)has_x_pos));
-                right = (Single)(pageSize.Right * ((Double)right / (Double)has_x_pos));
-                bottom = (Single)(pageSize.Top * ((Double)bottom / (Double)has_y_pos));
-                top = (Single)(pageSize.Top * ((Double)top / (Double)has_y_pos));
+            if (max_y_pos != 0) {
+                left = (Single)(pageSize.Right * ((Double)left / (Double)max_x_pos));
+                right = (Single)(pageSize.Right * ((Double)right / (Double)max_x_pos));
+                bottom = (Single)(pageSize.Top * ((Double)bottom / (Double)max_y_pos));
+                top = (Single)(pageSize.Top * ((Double)top / (Double)max_y_pos));
             }
         
             if (left < 0)
@@ -244,16 +244,16 @@ namespace GalriRix
 		    }
 
 		    Int32 ParaDireita =  (strPos.ToLower().IndexOf("first") < 0)?-1:1;
-		    Int32 ParaEsquerda = (strPos.ToLower().IndexOf("right") < 0) ? 1 : -1;
-		    Int32 ParaBaixo =  (strPos.ToLower().IndexOf("top") < 0) ? 1 : -1;
-            Int32 ParaCima = (strPos.ToLower().IndexOf("pesqvert") < 0)?1:0;
+		    Int32 SentidoHorizontal = (strPos.ToLower().IndexOf("right") < 0) ? 1 : -1;
+		    Int32 SentidoVertical =  (strPos.ToLower().IndexOf("top") < 0) ? 1 : -1;
+            Int32 PesqHorizontal = (strPos.ToLower().IndexOf("pesqvert") < 0)?1:0;
 
 		    Int32 pg_Desloc =  (ParaDireita<0)?stp.Reader.NumberOfPages: 1;
 		    Int32 pg = pg_Desloc;
 		    if(pg > 0 && pg <= stp.Reader.NumberOfPages)
 			    pgRect = stp.Reader.GetPageSizeWithRotation(pg);
-		    if (origemX <= 0) origemX = (ParaEsquerda < 0)? (Single)pgRect.Right - signWidth - 10: (Single)pgRect.Left + 10;
-		    if (origemY <= 0) origemY = (ParaBaixo < 0)? (Single)pgRect.Top - signHeight - 10: (Single)pgRect.Bottom + 10;
+		    if (origemX <= 0) origemX = (SentidoHorizontal < 0)? (Single)pgRect.Right - signWidth - 10: (Single)pgRect.Left + 10;
+		    if (origemY <= 0) origemY = (SentidoVertical < 0)? (Single)pgRect.Top - signHeight - 10: (Single)pgRect.Bottom + 10;
 
 		    Rectangle signRect = new Rectangle(0,0);
 		    while(pg > 0 && pg <= stp.Reader.NumberOfPages){
@@ -284,30 +284,30 @@ namespace GalriRix
 			    if (livre)
 				    break;
 
-			    if (ParaCima == 1){
-				    origemX += (signWidth+10)*ParaEsquerda;
+			    if (PesqHorizontal == 1){
+				    origemX += (signWidth+10)*SentidoHorizontal;
 				    if(!((signWidth+10)+origemX > pgRect.Right || origemX-10 < pgRect.Left))
 					    continue;
 
-				    if (ParaEsquerda < 0){
+				    if (SentidoHorizontal < 0){
 					    origemX = (Single)pgRect.Right - signWidth - 10;
 				    }else{
 					    origemX = (Single)pgRect.Left + 10;
 				    }
 
-				    origemY += (signHeight + 10)*ParaBaixo;
+				    origemY += (signHeight + 10)*SentidoVertical;
 				    if(!((signHeight+10)+origemY > pgRect.Top || origemY-10 < pgRect.Bottom))
 					    continue;
 			    }else{
-				    origemY += (signHeight + 10)*ParaBaixo;
+				    origemY += (signHeight + 10)*SentidoVertical;
 				    if(!((signHeight+10)+origemY > pgRect.Top || origemY-10 < pgRect.Bottom))
 					    continue;
-				    if (ParaBaixo < 0){
+				    if (SentidoVertical < 0){
 					    origemY = (Single)pgRect.Top - signHeight - 10;
 				    }else{
 					    origemY = (Single)pgRect.Bottom + 10;
 				    }
-				    origemX += (signWidth+10)*ParaEsquerda;
+				    origemX += (signWidth+10)*SentidoHorizontal;
 				    if(!((signWidth+10)+origemX > pgRect.Right || origemX-10 < pgRect.Left))
 					    continue;
 			    }
@@ -316,13 +316,13 @@ namespace GalriRix
 			    if(pg > 0 && pg <= stp.Reader.NumberOfPages)
 				    pgRect = stp.Reader.GetPageSizeWithRotation(pg);// Caso seja possível uma nova página.
 
-			    if (ParaEsquerda < 0){
+			    if (SentidoHorizontal < 0){
 				    origemX = (Single)pgRect.Right - signWidth - 10;
 			    }else{
 				    origemX = (Single)pgRect.Left + 10;
 			    }
 
-			    if (ParaBaixo < 0){
+			    if (SentidoVertical < 0){
 				    origemY = (Single)pgRect.Top - signHeight - 10;
 			    }else{
 				    origemY = (Single)pgRect.Bottom + 10;
@@ -340,8 +340,8 @@ namespace GalriRix
 			    pg = (ParaDireita>0)?1:stp.Reader.NumberOfPages;
 			    if(pg > 0 && pg <= stp.Reader.NumberOfPages)
 				    pgRect = stp.Reader.GetPageSizeWithRotation(pg);
-			    origemX = (ParaEsquerda < 0)? (Single)pgRect.Right - signWidth - 10: (Single)pgRect.Left + 10;
-			    origemY = (ParaBaixo < 0)? (Single)pgRect.Top - signHeight - 10: (Single)pgRect.Bottom + 10;
+			    origemX = (SentidoHorizontal < 0)? (Single)pgRect.Right - signWidth - 10: (Single)pgRect.Left + 10;
+			    origemY = (SentidoVertical < 0)? (Single)pgRect.Top - signHeight - 10: (Single)pgRect.Bottom + 10;
 
 			    ret = new float[5];
 			    ret[0] = pg;
@@ -406,7 +406,7 @@ namespace GalriRix
                 numRects = 18;
                 height = 90;
             }
-            Double Top = (Double)numRects / 3.0;
+            Double rows = (Double)numRects / 3.0;
             Double width = ((Double)page_width - 60) / 3.0;
 
             sigLocation[0] = 30; // left lower corner
@@ -414,18 +414,18 @@ namespace GalriRix
             if (sector < (numRects - 2)){
                 Int32 v = sector/3;
                 Int32 down = (Int32)(sector % 3 == 0 ? v : v+1);
-                float offset_y = (float)((Double)((Double)Top - (Double)down) * ((Double)page_height - 2 * 40) / (Double)Top);
+                float offset_y = (float)((Double)((Double)rows - (Double)down) * ((Double)page_height - 2 * 40) / (Double)rows);
                 sigLocation[1] += offset_y;
                 sigLocation[3] += offset_y;
             }
 
-            Int32 left = sector % 3;
-            if (left == 2){
+            Int32 column = sector % 3;
+            if (column == 2){
                 float offset_x = (float)width;
                 sigLocation[0] += offset_x;
                 sigLocation[2] += offset_x;
             }
-            if (left == 0){
+            if (column == 0){
 
                 Double offset_x = (Double)2 * (Single)width;
                 sigLocation[0] += (float)offset_x;
@@ -665,14 +665,14 @@ namespace GalriRix
         }
 
         //Remove um field do arquivo PDF.
-	    static public Int32 deleteField (String fileNameIn, String directoryOut, String fieldName) {
+	    static public Int32 deleteField (String fileNameIn, String fileNameOut, String fieldName) {
 		    FileStream FStmOut=null;
 		    PdfStamper pdfStamper=null;
 		    PdfReader pdfReader=null;
 		    try {
 			    pdfReader = new PdfReader(File.ReadAllBytes(fileNameIn));
 
-			    FStmOut = new FileStream(directoryOut, FileMode.Create);
+			    FStmOut = new FileStream(fileNameOut, FileMode.Create);
 
 			    pdfStamper = new PdfStamper(pdfReader, FStmOut);
 
@@ -706,19 +706,19 @@ namespace GalriRix
 
 
 	    static public Boolean hasField(String fileNameIn, String fieldName) {
-		    PdfReader c=null;
+		    PdfReader reader=null;
 		    IList<AcroFields.FieldPosition> positions = null;
 		    try{
-			    c = new PdfReader(fileNameIn);
-			    positions = c.AcroFields.GetFieldPositions(fieldName);
+			    reader = new PdfReader(fileNameIn);
+			    positions = reader.AcroFields.GetFieldPositions(fieldName);
 		    } catch (Exception e) {
 			    try {
-				    c.Close();
+				    reader.Close();
 			    }catch (Exception){}
 			    throw e;
 		    } finally{
-			    if (c != null)
-				    c.Close();
+			    if (reader != null)
+				    reader.Close();
 			    GC.Collect();
 		    }
 
@@ -984,24 +984,24 @@ namespace GalriRix
         //Retorna o número de páginas e, se pedido, a orientação (1 = paisagem), a largura e a altura da página indicada.
         static public unsafe Int32 numPaginasPdf(String fileNameIn, Int32 paginaArg, Int32* dim) {
             Int32 pgArg = paginaArg;
-            PdfReader c=null;
+            PdfReader reader=null;
             Rectangle rect;
             Int32 numPaginas = 0;
             try{
-                c = new PdfReader(fileNameIn);
-                numPaginas = c.NumberOfPages;
+                reader = new PdfReader(fileNameIn);
+                numPaginas = reader.NumberOfPages;
                 if (paginaArg != 0 && dim != null) {
                     pgArg = (paginaArg <= numPaginas)?pgArg:numPaginas;
                     pgArg = (pgArg >= 1)?pgArg:1;
-                    rect = c.GetPageSizeWithRotation(pgArg);
+                    rect = reader.GetPageSizeWithRotation(pgArg);
                     Int32 retRot = (rect.Width>rect.Height) ? 1:0;
                     dim[0] = retRot;
                     dim[1] = (Int32)rect.Width;
                     dim[2] = (Int32)rect.Height;
                 }
             } finally {
-                if (c != null)
-                    c.Close();
+                if (reader != null)
+                    reader.Close();
                 GC.Collect();
             }
 
