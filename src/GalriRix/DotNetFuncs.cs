@@ -252,8 +252,8 @@ namespace GalriRix
 		    Int32 pg = pg_Desloc;
 		    if(pg > 0 && pg <= stp.Reader.NumberOfPages)
 			    pgRect = stp.Reader.GetPageSizeWithRotation(pg);
-		    if (origemX <= 0) origemX = (SentidoHorizontal < 0)? (Single)pgRect.Right - signWidth - 10: (Single)pgRect.Left + 10;
-		    if (origemY <= 0) origemY = (SentidoVertical < 0)? (Single)pgRect.Top - signHeight - 10: (Single)pgRect.Bottom + 10;
+		    if (origemX <= 0) origemX = (SentidoHorizontal < 0)? pgRect.Right - signWidth - 10: pgRect.Left + 10;
+		    if (origemY <= 0) origemY = (SentidoVertical < 0)? pgRect.Top - signHeight - 10: pgRect.Bottom + 10;
 
 		    Rectangle signRect = new Rectangle(0,0);
 		    while(pg > 0 && pg <= stp.Reader.NumberOfPages){
@@ -290,9 +290,9 @@ namespace GalriRix
 					    continue;
 
 				    if (SentidoHorizontal < 0){
-					    origemX = (Single)pgRect.Right - signWidth - 10;
+					    origemX = pgRect.Right - signWidth - 10;
 				    }else{
-					    origemX = (Single)pgRect.Left + 10;
+					    origemX = pgRect.Left + 10;
 				    }
 
 				    origemY += (signHeight + 10)*SentidoVertical;
@@ -303,9 +303,9 @@ namespace GalriRix
 				    if(!((signHeight+10)+origemY > pgRect.Top || origemY-10 < pgRect.Bottom))
 					    continue;
 				    if (SentidoVertical < 0){
-					    origemY = (Single)pgRect.Top - signHeight - 10;
+					    origemY = pgRect.Top - signHeight - 10;
 				    }else{
-					    origemY = (Single)pgRect.Bottom + 10;
+					    origemY = pgRect.Bottom + 10;
 				    }
 				    origemX += (signWidth+10)*SentidoHorizontal;
 				    if(!((signWidth+10)+origemX > pgRect.Right || origemX-10 < pgRect.Left))
@@ -317,15 +317,15 @@ namespace GalriRix
 				    pgRect = stp.Reader.GetPageSizeWithRotation(pg);// Caso seja possível uma nova página.
 
 			    if (SentidoHorizontal < 0){
-				    origemX = (Single)pgRect.Right - signWidth - 10;
+				    origemX = pgRect.Right - signWidth - 10;
 			    }else{
-				    origemX = (Single)pgRect.Left + 10;
+				    origemX = pgRect.Left + 10;
 			    }
 
 			    if (SentidoVertical < 0){
-				    origemY = (Single)pgRect.Top - signHeight - 10;
+				    origemY = pgRect.Top - signHeight - 10;
 			    }else{
-				    origemY = (Single)pgRect.Bottom + 10;
+				    origemY = pgRect.Bottom + 10;
 			    }
 		    }
 		    float[] ret;
@@ -334,21 +334,21 @@ namespace GalriRix
 			    ret[0] = pg;
 			    ret[1] = origemX;
 			    ret[2] = origemY;
-			    ret[3] = (Single)(signWidth+origemX);
-			    ret[4] = (Single)(signHeight+origemY);
+			    ret[3] = signWidth+origemX;
+			    ret[4] = signHeight+origemY;
 		    }else{
 			    pg = (ParaDireita>0)?1:stp.Reader.NumberOfPages;
 			    if(pg > 0 && pg <= stp.Reader.NumberOfPages)
 				    pgRect = stp.Reader.GetPageSizeWithRotation(pg);
-			    origemX = (SentidoHorizontal < 0)? (Single)pgRect.Right - signWidth - 10: (Single)pgRect.Left + 10;
-			    origemY = (SentidoVertical < 0)? (Single)pgRect.Top - signHeight - 10: (Single)pgRect.Bottom + 10;
+			    origemX = (SentidoHorizontal < 0)? pgRect.Right - signWidth - 10: pgRect.Left + 10;
+			    origemY = (SentidoVertical < 0)? pgRect.Top - signHeight - 10: pgRect.Bottom + 10;
 
 			    ret = new float[5];
 			    ret[0] = pg;
 			    ret[1] = origemX;
 			    ret[2] = origemY;
-			    ret[3] = (Single)(signWidth+origemX);
-			    ret[4] = (Single)(signHeight+origemY);
+			    ret[3] = signWidth+origemX;
+			    ret[4] = signHeight+origemY;
 
 		    }
 
@@ -373,14 +373,14 @@ namespace GalriRix
             float X = signPosX;
             float Y = signPosY;
             Rectangle requestedPage = pdfStamper.Reader.GetPageSizeWithRotation(1);
-            newPositions = DotNetFuncs.pesquisaPosicao(pdfStamper, posSign, hasPosXY ? (Single)(signPosX * requestedPage.Right) : 0, hasPosXY ? (Single)((1 - signPosY) * requestedPage.Top) : 0, 178, height, firstPage, ignoreFields);
+            newPositions = DotNetFuncs.pesquisaPosicao(pdfStamper, posSign, hasPosXY ? signPosX * requestedPage.Right : 0, hasPosXY ? (1 - signPosY) * requestedPage.Top : 0, 178, height, firstPage, ignoreFields);
             if (newPositions != null)
             {
                 Rectangle pageSize = pdfStamper.Reader.GetPageSizeWithRotation(1);
                 float pageWidth = pageSize.Right;
                 float pageHeight = pageSize.Top;
-                X = (Single)((newPositions[1] * 1000) / pageWidth) / 1000;
-                Y = 1 - (Single)((newPositions[2] * 1000) / pageHeight) / 1000;
+                X = ((newPositions[1] * 1000) / pageWidth) / 1000;
+                Y = 1 - ((newPositions[2] * 1000) / pageHeight) / 1000;
             }
 		    float[] backToUser = new float[2];
 		    backToUser[0] = X;
@@ -406,15 +406,15 @@ namespace GalriRix
                 numRects = 18;
                 height = 90;
             }
-            Double rows = (Double)numRects / 3.0;
-            Double width = ((Double)page_width - 60) / 3.0;
+            Double rows = numRects / 3.0;
+            Double width = (page_width - 60) / 3.0;
 
             sigLocation[0] = 30; // left lower corner
             sigLocation[2] = 30; // right upper corner
             if (sector < (numRects - 2)){
                 Int32 v = sector/3;
-                Int32 down = (Int32)(sector % 3 == 0 ? v : v+1);
-                float offset_y = (float)((Double)((Double)rows - (Double)down) * ((Double)page_height - 2 * 40) / (Double)rows);
+                Int32 down = sector % 3 == 0 ? v : v+1;
+                float offset_y = (float)((rows - down) * (page_height - 2 * 40) / rows);
                 sigLocation[1] += offset_y;
                 sigLocation[3] += offset_y;
             }
@@ -427,7 +427,7 @@ namespace GalriRix
             }
             if (column == 0){
 
-                Double offset_x = (Double)2 * (Single)width;
+                Double offset_x = 2 * width;
                 sigLocation[0] += (float)offset_x;
                 sigLocation[2] += (float)offset_x;
             }
@@ -769,13 +769,13 @@ namespace GalriRix
             {
                 fTextPos = new float[8];
                 fTextPos[0] = positions[0].page;
-                fTextPos[1] = (Single)positions[0].position.Left;
-                fTextPos[2] = (Single)positions[0].position.Bottom;
-                fTextPos[3] = (Single)positions[0].position.Right;
-                fTextPos[4] = (Single)positions[0].position.Top;
+                fTextPos[1] = positions[0].position.Left;
+                fTextPos[2] = positions[0].position.Bottom;
+                fTextPos[3] = positions[0].position.Right;
+                fTextPos[4] = positions[0].position.Top;
                 fTextPos[5] = reader.NumberOfPages;
-                fTextPos[6] = reader.GetPageSizeWithRotation((Int32)positions[0].page).Right;
-                fTextPos[7] = reader.GetPageSizeWithRotation((Int32)positions[0].page).Top;
+                fTextPos[6] = reader.GetPageSizeWithRotation(positions[0].page).Right;
+                fTextPos[7] = reader.GetPageSizeWithRotation(positions[0].page).Top;
             }
             return fTextPos;
         }
@@ -789,8 +789,8 @@ namespace GalriRix
             {
                 do
                     contador++;
-                while (pdfStamper.Reader.AcroFields.GetFieldPositions(contador + "ª " + "" + fieldNameLimits) != null);
-                fieldNameLimits = contador + "ª " + "" + fieldNameLimits;
+                while (pdfStamper.Reader.AcroFields.GetFieldPositions(contador + "ª " + fieldNameLimits) != null);
+                fieldNameLimits = contador + "ª " + fieldNameLimits;
             }
             return fieldNameLimits;
         }
@@ -942,7 +942,7 @@ namespace GalriRix
                         try
                         {
                             String name = names[k];
-                            CustomPdfPKCS7 pkcs7 = (CustomPdfPKCS7)afHelper.VerifySignature(name);
+                            CustomPdfPKCS7 pkcs7 = afHelper.VerifySignature(name);
                             if (pkcs7 != null)
                             {
                                 if (pkcs7.Verify())
